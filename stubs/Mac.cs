@@ -89,7 +89,7 @@ namespace Eto.Mac
 
 namespace Eto.Mac.Forms
 {
-	// Keeps what Eto sets, runs a subclass's members, answers the rest with defaults.
+	// Keeps what Eto sets, runs a subclass's members, else answers a default; the six below are for Style.Add.
 	public class BaseHandler : DispatchProxy, Widget.IHandler
 	{
 		readonly Dictionary<string, object> values = new();
