@@ -69,7 +69,7 @@ namespace Launcher.Mac
 						// file's Base64 body.
 						urlBody = urlBody.Substring(urlBody.IndexOf(',') + 1);
 
-						string baseDir = Path.GetFullPath(openPanel.DirectoryUrl.Path);
+						string baseDir = Path.GetFullPath(openPanel.Url.Path);
 						string targetPath = Path.GetFullPath(baseDir + "/" + fullName);
 						// Stops names such as "../x" from resolving outside the chosen folder. In
 						// that case nothing is written.

@@ -35,15 +35,15 @@ namespace MonoMac.AppKit
 	{
 		public string Message, Prompt;
 		public bool CanChooseFiles, CanChooseDirectories, CanCreateDirectories;
-		public NSUrl DirectoryUrl;
+		public NSUrl Url;
 
 		public void Begin (Action<int> ended)
 		{
 			Console.WriteLine(Message);
 			string folder = Console.ReadLine();
 			if (!string.IsNullOrEmpty(folder))
-				DirectoryUrl = new NSUrl(new Uri(Path.GetFullPath(folder)).AbsoluteUri);
-			ended(DirectoryUrl == null ? 0 : 1);
+				Url = new NSUrl(new Uri(Path.GetFullPath(folder)).AbsoluteUri);
+			ended(Url == null ? 0 : 1);
 		}
 	}
 }
