@@ -36,9 +36,9 @@ namespace Launcher.Mac
 
 		static void WebView_DecidePolicyForNavigation (object sender, WebNavigationPolicyEventArgs e)
         {
-            string _url = e.Request.Url.AbsoluteString;
+            string url = e.Request.Url.AbsoluteString;
 
-            if (_url.StartsWith("data:"))
+            if (url.StartsWith("data:"))
             {
             	var openPanel = new NSOpenPanel();
 	            openPanel.Message = "Select folder";
@@ -60,11 +60,11 @@ namespace Launcher.Mac
 						string key = Convert.ToBase64String(Encoding.ASCII.GetBytes(MARKER));
 						key = key.Substring(0, key.Length - 3);
 
-						string paramValue = _url.Substring(_url.IndexOf(key));
+						string paramValue = url.Substring(url.IndexOf(key));
 						string fullName = Encoding.ASCII.GetString(Convert.FromBase64String(paramValue));
 						fullName = fullName.Substring(MARKER.Length);
 
-						string urlBody = _url.Substring(0, _url.IndexOf(key));
+						string urlBody = url.Substring(0, url.IndexOf(key));
 						// Drops the media-type header up to the first comma, leaving only the
 						// file's Base64 body.
 						urlBody = urlBody.Substring(urlBody.IndexOf(',') + 1);
